@@ -1,0 +1,132 @@
+using System;
+using EnvDTE;
+using Microsoft.VisualStudio.Debugger;
+
+namespace ZalveTor
+{
+    /// <summary>
+    /// Sends a text command to the Pin back end and turns the reply into either the command output
+    /// or a user-visible error string.
+    /// </summary>
+    class PinMessageService
+    {
+        /// <summary>
+        /// On return, response holds either the output or an error message. noerror is true only
+        /// when the back end reported success and any requested cache invalidation also succeeded.
+        /// With no process, noerror is left as the caller passed it.
+        /// </summary>
+        public static void Send(PinRequest pinRequest, ref string response, ref bool noerror)
+        {
+            if (pinRequest.Process == null)
+            {
+                response = UserVisibleStrings.GetSendingCommandToPinError();
+                return;
+            }
+            // The debugger engine needs this thread registered as an IDE component before custom
+            // messages can be sent. It is paired with UninitializeThread below, so each call to
+            // Send must reach both.
+            DkmComponentManager.InitializeThread(DkmComponentManager.IdeComponentId);
+
+            SendMessage(pinRequest, ref response, ref noerror);
+
+            Microsoft.VisualStudio.Debugger.DkmComponentManager.UninitializeThread(Microsoft.VisualStudio.Debugger.DkmComponentManager.IdeComponentId);
+        }
+
+        private static void SendMessage(PinRequest pinRequest, ref string response, ref bool noerror)
+        {
+            // Cleared first so that every early return below reports failure; it is set to true
+            // only on the success path.
+            noerror = false;
+
+            // Message code 1 carries the command text as the request payload.
+            DkmCustomMessage customMessage = DkmCustomMessage.Create(pinRequest.Process.Connection, pinRequest.Process, GuidList.CustomMessageRequest, 1, null, pinRequest.Request);
+            try
+            {
+                DkmCustomMessage responseMessage = customMessage.SendLower();
+
+                if ((responseMessage == null) || (responseMessage.Parameter1 == null))
+                {
+                    // Pin did not return anything.
+                    response = UserVisibleStrings.GetPinReturnedNotOutput(pinRequest.Request);
+                    return;
+                }
+                // A reply from another source or with a code other than 2 is not a command answer,
+                // so it is reported as a generic send error.
+                if ((responseMessage.SourceId != GuidList.CustomMessageFromPinADX) || (responseMessage.MessageCode != 2))
+                {
+                    response = UserVisibleStrings.GetSendingCommandToPinError();
+                    return;
+                }
+                
+                // Parameter1 holds the back end status code. A value that does not convert to uint
+                // throws, and the catch below turns that into an error message.
+                uint errorCode = Convert.ToUInt32(responseMessage.Parameter1);
+
+
+                switch (errorCode)
+                {
+                    // Status 0 is success, and Parameter2 holds the output; a null payload becomes
+                    // an empty response, not an error.
+                    case 0:
+                        if (responseMessage.Parameter2 != null) 
+                        { 
+                            response = responseMessage.Parameter2.ToString();
+                        }
+                        else
+                        {
+                            response = string.Empty;
+                        }
+                        // Only commands that changed target state carry invalidation flags. Zero
+                        // skips the second round trip.
+                        if (pinRequest.InvalidateFlags != 0)
+                        {
+                            InvalidateCachedState(pinRequest.InvalidateFlags, pinRequest.Process, pinRequest.ThreadID, ref noerror);
+                            // InvalidateCachedState sets noerror to true only when its message was
+                            // sent. Leaving it false here keeps the command output in response but
+                            // reports failure.
+                            if (!noerror) // there was an error in invalidating the cache, bail
+                            {
+                                return;
+                            }
+                        }
+                        noerror = true;
+                        return;
+                    case 1:
+                        response = UserVisibleStrings.GetPinDidNotUnderstandCommandError(pinRequest.Request);
+                        return;
+                    case 2:
+                        response = UserVisibleStrings.GetApplicationNotStoppedError();
+                        return;
+                    case 3:
+                        response = UserVisibleStrings.GetPinDidNotRespondError(pinRequest.Request);
+                        return;
+                    default:
+                        response = UserVisibleStrings.GetPinReturnedUnknownError(errorCode.ToString());
+                        return;
+                }
+            }
+            catch (Exception e)
+            {
+                response = UserVisibleStrings.GetSendingCommandToPinError(e.Message);
+            }
+        }
+
+        private static void InvalidateCachedState(UInt64 invalidateFlag, DkmProcess process, int threadID, ref bool noerror)
+        {
+            // Message code 5 asks the lower component to drop cached state. The flags select what
+            // is dropped, and the thread ID is passed as uint.
+            DkmCustomMessage customMessage = DkmCustomMessage.Create(process.Connection, process, GuidList.CustomMessageRequest, 5, invalidateFlag, (uint)threadID);
+            try
+            {
+                DkmCustomMessage responseMessage = customMessage.SendLower();
+                // Success means only that SendLower did not throw; the reply is not inspected.
+                noerror = true;
+
+            }
+            catch (Exception e)
+            {
+                UserVisibleStrings.GetSendingCommandToPinError(e.Message);
+            }
+        }
+    }
+}
