@@ -140,7 +140,7 @@ namespace ZalveTor
                 dwProcessId = (uint)selectedProcess.ID,
                 dwDebugEngineCount = 1,
                 pDebugEngines = rizutPtr,
-                fSendToOutputWindow = 1,
+                fSendToOutputWindow = true,
                 bstrOptions = bstrOptions,
                 bstrPortName = null,
                 bstrExe = ("\00x" + Convert.ToString(selectedProcess.ID, 16))
