@@ -32,7 +32,7 @@ namespace EnvDTE80
 		}
 
 		[DispId(110)]
-		Windows Windows
+		EnvDTE.Windows Windows
 		{
 			[MethodImpl(MethodImplOptions.InternalCall)]
 			[DispId(110)]

@@ -5,6 +5,11 @@ namespace Intel.Debugger.PinUI
     /// </summary>
     internal abstract class Constants
     {
+        /// <summary>
+        /// The id of the Pin debug engine, which the package puts into GuidList.ConcordPinAdx.
+        /// </summary>
+        public const string PinEngineId = "4D2D41BE-AD4A-40DB-9482-AC0BD62B25BD";
+
         public abstract class ProductInfo
         {
             /// <summary>
