@@ -28,9 +28,17 @@ namespace ZalveTor
         /// <summary>
         /// Initializes a new instance of the <see cref="PinConsoleWindowControl"/> class.
         /// </summary>
-        public PinConsoleWindowControl()
+        public PinConsoleWindowControl(PinWindow window)
         {
             this.InitializeComponent();
+            _window = window;
+            _buffer = new HistoryBuffer();
+            _dte = (DTE2)Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(DTE));
+            _debugEvents = _dte.Events.DebuggerEvents;
+            _debugEvents.OnEnterBreakMode += OnEnterBreakModeEvent;
+            _debugEvents.OnEnterDesignMode += OnEnterDesignModeEvent;
+            _debugEvents.OnEnterRunMode += OnEnterRunModeEvent;
+            _debugEvents.OnContextChanged += OnContextChangedEvent;
         }
 
         /// <summary>
