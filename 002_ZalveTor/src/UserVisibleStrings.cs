@@ -12,7 +12,7 @@ namespace ZalveTor
             "Attach to {0} process failed.\nCheck that the TCP port {1} is correct.\r\n";
         private const string PinUndefinedLaunchPinErr = "Error returned from CreateProcess() when launching {0}. Check that your {0} Kit Directory is correct.\r\n";
         private const string PinLaunchPinErr = "Error returned (id={0}) from CreateProcess() when launching {2}, command line is \"{1}\". Check that your {2} Kit Directory is correct.\r\n";
-        private const string PinLaunchTimeOutErr = "Not able to connect with the debugger after {0} seconds. Try increasing the '{0} Timeout' property. This could also indicate that the Pin tool crashed in its main() function.\r\n";
+        private const string PinLaunchTimeOutErr = "Not able to connect with the debugger after {0} seconds. Try increasing the '{1} Timeout' property. This could also indicate that the Pin tool crashed in its main() function.\r\n";
         private const string OldPinErr = "{0} version is too old, please upgrade.\r\n";
         private const string PinCrashErr =
             "{0} abruptly disconnected from debugger while it was running.  This could indicate that the Pin tool exited unexpectedly.\r\n";
