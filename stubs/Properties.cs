@@ -73,11 +73,6 @@ namespace Microsoft.VisualStudio.ProjectSystem.Properties
 
         public IPropertyPagesCatalog GetMemoryOnlyCatalog(string context)
         {
-            return MemoryOnlyCatalog(context);
-        }
-
-        internal PropertyPagesCatalog MemoryOnlyCatalog(string context)
-        {
             return memoryOnlyCatalogs.GetOrAdd(context, _ => new PropertyPagesCatalog(project));
         }
     }
@@ -97,7 +92,7 @@ namespace Microsoft.VisualStudio.ProjectSystem.Properties
         /// </summary>
         public void AddRuleDefinition(Rule ruleDefinition, string context)
         {
-            catalogs.MemoryOnlyCatalog(context).Add(ruleDefinition);
+            ((PropertyPagesCatalog)catalogs.GetMemoryOnlyCatalog(context)).Add(ruleDefinition);
         }
     }
 
