@@ -160,7 +160,7 @@ namespace ZalveTor
         /// </summary>
         private void ClearLastLine()
         {
-            if (IsCaretAtPrompt() == false)
+            if (textBox.Text.Length > GetPromptPosition())
             {
                 int promptPosition = GetPromptPosition();
                 if (promptPosition < 0)
@@ -284,8 +284,8 @@ namespace ZalveTor
         private void OnKeyDELETE()
         {
             int lastLine = textBox.GetLineIndexFromCharacterIndex(textBox.CaretIndex);
-            // Delete works only on the last line.
-            if (lastLine != (textBox.LineCount - 1))
+            // Delete works only on the last line after the prompt.
+            if (lastLine != (textBox.LineCount - 1) || textBox.CaretIndex < GetPromptPosition())
                 return;
             int maxCaretIndex = textBox.Text.Length;
             if (textBox.CaretIndex < maxCaretIndex)
@@ -307,7 +307,7 @@ namespace ZalveTor
             if (textBox.LineCount < 0)
                 return;
 
-            if (IsCaretAtPrompt())
+            if (textBox.Text.Length <= GetPromptPosition())
             {
                 AppendText(Environment.NewLine + _prompt);
                 return;

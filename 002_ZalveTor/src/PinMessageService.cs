@@ -38,10 +38,10 @@ namespace ZalveTor
             // only on the success path.
             noerror = false;
 
-            // Message code 1 carries the command text as the request payload.
-            DkmCustomMessage customMessage = DkmCustomMessage.Create(pinRequest.Process.Connection, pinRequest.Process, GuidList.CustomMessageRequest, 1, null, pinRequest.Request);
             try
             {
+                // Message code 1 carries the command text as the request payload.
+                DkmCustomMessage customMessage = DkmCustomMessage.Create(pinRequest.Process.Connection, pinRequest.Process, GuidList.CustomMessageRequest, 1, null, pinRequest.Request);
                 DkmCustomMessage responseMessage = customMessage.SendLower();
 
                 if ((responseMessage == null) || (responseMessage.Parameter1 == null))
@@ -80,10 +80,10 @@ namespace ZalveTor
                         // skips the second round trip.
                         if (pinRequest.InvalidateFlags != 0)
                         {
-                            InvalidateCachedState(pinRequest.InvalidateFlags, pinRequest.Process, pinRequest.ThreadID, ref noerror);
+                            InvalidateCachedState(pinRequest.InvalidateFlags, pinRequest.Process, pinRequest.ThreadID, ref response, ref noerror);
                             // InvalidateCachedState sets noerror to true only when its message was
-                            // sent. Leaving it false here keeps the command output in response but
-                            // reports failure.
+                            // sent; otherwise response holds its error message and failure is
+                            // reported.
                             if (!noerror) // there was an error in invalidating the cache, bail
                             {
                                 return;
@@ -111,13 +111,13 @@ namespace ZalveTor
             }
         }
 
-        private static void InvalidateCachedState(UInt64 invalidateFlag, DkmProcess process, int threadID, ref bool noerror)
+        private static void InvalidateCachedState(UInt64 invalidateFlag, DkmProcess process, int threadID, ref string response, ref bool noerror)
         {
-            // Message code 5 asks the lower component to drop cached state. The flags select what
-            // is dropped, and the thread ID is passed as uint.
-            DkmCustomMessage customMessage = DkmCustomMessage.Create(process.Connection, process, GuidList.CustomMessageRequest, 5, invalidateFlag, (uint)threadID);
             try
             {
+                // Message code 5 asks the lower component to drop cached state. The flags select
+                // what is dropped, and the thread ID is passed as uint.
+                DkmCustomMessage customMessage = DkmCustomMessage.Create(process.Connection, process, GuidList.CustomMessageRequest, 5, invalidateFlag, (uint)threadID);
                 DkmCustomMessage responseMessage = customMessage.SendLower();
                 // Success means only that SendLower did not throw; the reply is not inspected.
                 noerror = true;
@@ -125,7 +125,7 @@ namespace ZalveTor
             }
             catch (Exception e)
             {
-                UserVisibleStrings.GetSendingCommandToPinError(e.Message);
+                response = UserVisibleStrings.GetSendingCommandToPinError(e.Message);
             }
         }
     }
