@@ -33,7 +33,7 @@ namespace Intel.Debugger.PinUI.Rules
         internal const string LocalDebuggerEnvironmentProperty = "LocalDebuggerEnvironment";
         internal const string LocalDebuggerMergeEnvironmentProperty = "LocalDebuggerMergeEnvironment";
 
-        private readonly object locker = new object();
+        private static readonly object locker = new object();
 
         private IRule rule;
 
@@ -166,9 +166,9 @@ namespace Intel.Debugger.PinUI.Rules
         }
 
         /// <summary>
-        /// Built lazily under the instance lock, checked again inside the lock so initialisation
-        /// runs once per instance. It stays null for instances made from a bare rule, since they
-        /// have no project.
+        /// Built lazily under a lock shared by all instances, since the parsed rule is static;
+        /// checked again inside the lock so initialisation runs once per instance. It stays null
+        /// for instances made from a bare rule, since they have no project.
         /// </summary>
         private IRule GeneratedFallbackRule
         {
