@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Runtime.InteropServices;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Diagnostics;
 using System.Windows.Controls;
@@ -90,7 +91,7 @@ namespace ZalveTor
         {
             error = string.Empty;
             // Starts as a failing HRESULT so a launch call that throws still returns nonzero.
-            int launchDebugTargetsResult = -2147418113;
+            int launchDebugTargetsResult = VSConstants.E_UNEXPECTED;
             MyProcess selectedProcess = this.ProcessesList.SelectedItem as MyProcess;
 
             // Rejects a missing selection and a non-positive process id before any unmanaged
@@ -98,7 +99,7 @@ namespace ZalveTor
             if (selectedProcess == null || selectedProcess.ID <= 0)
             {
                 error = UserVisibleStrings.GetInvalidProcessIdValue();
-                return -2147024809; // E_INVALIDARG
+                return VSConstants.E_INVALIDARG;
             }
 
             // A port that will not parse leaves this at 0, so the check below rejects it together
@@ -116,7 +117,7 @@ namespace ZalveTor
             if (tcpPort <= 0)
             {
                 error = UserVisibleStrings.GetInvalidTcpPortValue();
-                return -2147024809; // E_INVALIDARG
+                return VSConstants.E_INVALIDARG;
             }
             // C++ mgd code will de-allocate...
             IntPtr rizutPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(_launchDebugEngine));
@@ -132,8 +133,8 @@ namespace ZalveTor
             VsDebugTargetInfo2 targetInfo = new VsDebugTargetInfo2
             {
                 cbSize = (uint)Marshal.SizeOf(typeof(VsDebugTargetInfo2)),
-                dlo = 0,
-                LaunchFlags = 0x00000020, // LaunchSuspended
+                dlo = (uint)DEBUG_LAUNCH_OPERATION.DLO_AlreadyRunning,
+                LaunchFlags = (uint)__VSDBGLAUNCHFLAGS.DBGLAUNCH_StopDebuggingOnEnd,
                 bstrArg = null,
                 bstrEnv = null,
                 bstrRemoteMachine = null,        // e.g. "machine"

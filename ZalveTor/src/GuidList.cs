@@ -22,8 +22,7 @@ namespace ZalveTor
         private static Guid _concordPinAdx = Guid.Empty;
 
         /// <summary>
-        /// Each string constant repeats the text of its matching Guid field below, so when one
-        /// changes the other must change with it.
+        /// The Guid fields below are built from these strings.
         /// </summary>
         public const string guidConcordPinAdxSdeString = "BF31BBA0-35FF-43DE-9DEC-5362D0225E9B";
         public const string guidCustomMessageRequestString = "2A00D322-A6DB-401D-A389-DAE37569FAA0";
@@ -35,10 +34,10 @@ namespace ZalveTor
         /// <summary>
         /// Readonly Guid forms of the string constants, for APIs that take a Guid.
         /// </summary>
-        public static readonly Guid ConcordPinAdxSde = new Guid("BF31BBA0-35FF-43DE-9DEC-5362D0225E9B");
+        public static readonly Guid ConcordPinAdxSde = new Guid(guidConcordPinAdxSdeString);
 
-        public static readonly Guid CustomMessageRequest = new Guid("2A00D322-A6DB-401D-A389-DAE37569FAA0");
+        public static readonly Guid CustomMessageRequest = new Guid(guidCustomMessageRequestString);
         
-        public static readonly Guid CustomMessageFromPinADX = new Guid("1353C90B-8146-4B4F-A21F-D10610EDCF4D");
+        public static readonly Guid CustomMessageFromPinADX = new Guid(guidCustomMessageFromPinADX);
     }
 }

@@ -40,8 +40,8 @@ namespace ZalveTor
 
             try
             {
-                // Message code 1 carries the command text as the request payload.
-                DkmCustomMessage customMessage = DkmCustomMessage.Create(pinRequest.Process.Connection, pinRequest.Process, GuidList.CustomMessageRequest, 1, null, pinRequest.Request);
+                // A Command message carries the command text as the request payload.
+                DkmCustomMessage customMessage = DkmCustomMessage.Create(pinRequest.Process.Connection, pinRequest.Process, GuidList.CustomMessageRequest, (int)PinCustomMessage.MessageType.Command, null, pinRequest.Request);
                 DkmCustomMessage responseMessage = customMessage.SendLower();
 
                 if ((responseMessage == null) || (responseMessage.Parameter1 == null))
@@ -50,9 +50,9 @@ namespace ZalveTor
                     response = UserVisibleStrings.GetPinReturnedNotOutput(pinRequest.Request);
                     return;
                 }
-                // A reply from another source or with a code other than 2 is not a command answer,
+                // A reply from another source or with a code other than Reply is not a command answer,
                 // so it is reported as a generic send error.
-                if ((responseMessage.SourceId != GuidList.CustomMessageFromPinADX) || (responseMessage.MessageCode != 2))
+                if ((responseMessage.SourceId != GuidList.CustomMessageFromPinADX) || (responseMessage.MessageCode != (int)PinCustomMessage.MessageType.Reply))
                 {
                     response = UserVisibleStrings.GetSendingCommandToPinError();
                     return;
@@ -65,9 +65,9 @@ namespace ZalveTor
 
                 switch (errorCode)
                 {
-                    // Status 0 is success, and Parameter2 holds the output; a null payload becomes
+                    // OK is success, and Parameter2 holds the output; a null payload becomes
                     // an empty response, not an error.
-                    case 0:
+                    case (uint)PinCustomMessage.CustomCommandResult.OK:
                         if (responseMessage.Parameter2 != null) 
                         { 
                             response = responseMessage.Parameter2.ToString();
@@ -91,13 +91,13 @@ namespace ZalveTor
                         }
                         noerror = true;
                         return;
-                    case 1:
+                    case (uint)PinCustomMessage.CustomCommandResult.Unrecognized:
                         response = UserVisibleStrings.GetPinDidNotUnderstandCommandError(pinRequest.Request);
                         return;
-                    case 2:
+                    case (uint)PinCustomMessage.CustomCommandResult.NotStopped:
                         response = UserVisibleStrings.GetApplicationNotStoppedError();
                         return;
-                    case 3:
+                    case (uint)PinCustomMessage.CustomCommandResult.PinCrash:
                         response = UserVisibleStrings.GetPinDidNotRespondError(pinRequest.Request);
                         return;
                     default:
@@ -115,9 +115,9 @@ namespace ZalveTor
         {
             try
             {
-                // Message code 5 asks the lower component to drop cached state. The flags select
+                // An InvalidateCachedState message asks the lower component to drop cached state. The flags select
                 // what is dropped, and the thread ID is passed as uint.
-                DkmCustomMessage customMessage = DkmCustomMessage.Create(process.Connection, process, GuidList.CustomMessageRequest, 5, invalidateFlag, (uint)threadID);
+                DkmCustomMessage customMessage = DkmCustomMessage.Create(process.Connection, process, GuidList.CustomMessageRequest, (int)PinCustomMessage.MessageType.InvalidateCachedState, invalidateFlag, (uint)threadID);
                 DkmCustomMessage responseMessage = customMessage.SendLower();
                 // Success means only that SendLower did not throw; the reply is not inspected.
                 noerror = true;

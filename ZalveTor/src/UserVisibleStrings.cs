@@ -20,9 +20,9 @@ namespace ZalveTor
         #endregion
 
         /// <summary>
-        /// Maps a launch or attach error code to a message. Codes 1, 2, 3, 5 and 6 call
-        /// parameter2.ToString(), so a null parameter2 throws for those codes. Codes 0, 4 and 7 and
-        /// unknown codes ignore it.
+        /// Maps a launch or attach error code to a message. BadPEFile, WrongHost, CodeAttach,
+        /// LaunchPin and LaunchTimeOut call parameter2.ToString(), so a null parameter2 throws for
+        /// those codes. Options, OldPin, PinCrash and unknown codes ignore it.
         /// </summary>
         public static string GetPinError(UInt32 ErrorCode, string debuggerType, object parameter2)
         {
@@ -33,32 +33,32 @@ namespace ZalveTor
 
             switch (ErrorCode)
             {
-                case 0:
+                case (uint)PinCustomMessage.ErrorCode.Options:
                     message = UserVisibleStrings.PinOptionsErr;
                     parameters[0] = debuggerType;
                     break;
-                case 4:
+                case (uint)PinCustomMessage.ErrorCode.OldPin:
                     message = UserVisibleStrings.OldPinErr;
                     parameters[0] = debuggerType;
                     break;
-                case 7:
+                case (uint)PinCustomMessage.ErrorCode.PinCrash:
                     message = UserVisibleStrings.PinCrashErr;
                     parameters[0] = debuggerType;
                     break;
-                case 3:
+                case (uint)PinCustomMessage.ErrorCode.CodeAttach:
                     message = UserVisibleStrings.PinCodeAttachErr;
                     parameters[0] = debuggerType;
                     parameters[1] = parameter2.ToString();
                     break;
-                case 1:
+                case (uint)PinCustomMessage.ErrorCode.BadPEFile:
                     message = UserVisibleStrings.PinBadPEFileErr;
                     parameters[0] = parameter2.ToString();
                     break;
-                case 2:
+                case (uint)PinCustomMessage.ErrorCode.WrongHost:
                     message = UserVisibleStrings.PinWrongHostErr;
                     parameters[0] = parameter2.ToString();
                     break;
-                case 5:
+                case (uint)PinCustomMessage.ErrorCode.LaunchPin:
                     try
                     {
                         // Splitting on a default char array splits on the NUL character.
@@ -87,7 +87,7 @@ namespace ZalveTor
                         parameters[0] = debuggerType;
                     }
                     break;
-                case 6:
+                case (uint)PinCustomMessage.ErrorCode.LaunchTimeOut:
                     message = UserVisibleStrings.PinLaunchTimeOutErr;
                     parameters[0] = parameter2.ToString();
                     parameters[1] = debuggerType;

@@ -170,7 +170,7 @@ namespace Intel.Debugger.PinUI
                 }
             }
 
-            options += "\nvs-service-guid::{BE218192-65BA-4876-90F3-158F41212D21}";
+            options += "\nvs-service-guid::{" + PinEventService.ServiceGuid + "}";
 
             // The log directory is written only when log types are set, and it falls back to the
             // TEMP environment variable when it is blank.
