@@ -111,7 +111,7 @@ namespace ZalveTor
             }
             catch (Exception ex)
             {
-                Debug.Assert(ex != null, ex.ToString());    //error handking   
+                Debug.Assert(ex != null, ex.ToString());    //error handling   
             }
 
             if (tcpPort <= 0)
@@ -120,8 +120,8 @@ namespace ZalveTor
                 return VSConstants.E_INVALIDARG;
             }
             // C++ mgd code will de-allocate...
-            IntPtr rizutPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(_launchDebugEngine));
-            Marshal.StructureToPtr(_launchDebugEngine, rizutPtr, false);
+            IntPtr debugEnginePtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(_launchDebugEngine));
+            Marshal.StructureToPtr(_launchDebugEngine, debugEnginePtr, false);
 
             string bstrOptions = string.Empty;
             // The port and the current log settings are read at the moment of the attach.
@@ -140,7 +140,7 @@ namespace ZalveTor
                 bstrRemoteMachine = null,        // e.g. "machine"
                 dwProcessId = (uint)selectedProcess.ID,
                 dwDebugEngineCount = 1,
-                pDebugEngines = rizutPtr,
+                pDebugEngines = debugEnginePtr,
                 fSendToOutputWindow = true,
                 bstrOptions = bstrOptions,
                 bstrPortName = null,
@@ -185,8 +185,7 @@ namespace ZalveTor
         /// </summary>
         private void GetLaunchOptions(int tcpPort, out string bstrOptions)
         {
-            bstrOptions = String.Empty;
-            bstrOptions = ("version:1");
+            bstrOptions = "version:1";
             bstrOptions += "\nattach-port::" + tcpPort;
 
             // The log directory and types are emitted only when log types are set; with no

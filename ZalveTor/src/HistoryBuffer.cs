@@ -56,7 +56,7 @@ namespace ZalveTor
                 return string.Empty;
             // At the newest entry the index stays put, so repeated Down keeps returning it.
             if (_historyIndex < (_historyBuffer.Count - 1))
-                _historyIndex = (_historyIndex + 1);
+                _historyIndex++;
             return (string)_historyBuffer[_historyIndex];
         }
 

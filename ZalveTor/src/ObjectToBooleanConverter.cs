@@ -7,7 +7,7 @@ namespace ZalveTor
     /// Converter from String to Boolean for xaml bindings.
     /// </summary>
     [ValueConversion(typeof(string), typeof(Boolean))]
-    public class ObjectToBooleanConverter : System.Windows.Data.IValueConverter
+    public class ObjectToBooleanConverter : IValueConverter
     {
         /// <summary>
         /// Enables Attach only for text that parses as an unsigned integer after trimming; null,

@@ -74,8 +74,7 @@ namespace ZalveTor
 
                 // Dequeue happens outside the lock, so a slow send never blocks producers.
                 PinRequest head;
-                bool isSuccess = _requestQueue.TryDequeue(out head);
-                if (!isSuccess)
+                if (!_requestQueue.TryDequeue(out head))
                     continue;
 
                 // Get response from Pin and update the Pin window
@@ -93,9 +92,9 @@ namespace ZalveTor
 
         private static void SendReceive(PinRequest request, ref string pinResponse, ref bool noerror)
         {
-          // Reset so a send that writes nothing yields an empty reply.
-          pinResponse = string.Empty;
-          PinMessageService.Send(request, ref pinResponse, ref noerror);
+            // Reset so a send that writes nothing yields an empty reply.
+            pinResponse = string.Empty;
+            PinMessageService.Send(request, ref pinResponse, ref noerror);
         }
     }
 }

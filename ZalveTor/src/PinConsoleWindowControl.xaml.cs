@@ -332,7 +332,6 @@ namespace ZalveTor
                 textBox.Clear();
             }
 
-            string replyStr = string.Empty;
             ulong flags = 0;
             PinRequest request;
 

@@ -29,7 +29,7 @@ namespace ZalveTor
 
             SendMessage(pinRequest, ref response, ref noerror);
 
-            Microsoft.VisualStudio.Debugger.DkmComponentManager.UninitializeThread(Microsoft.VisualStudio.Debugger.DkmComponentManager.IdeComponentId);
+            DkmComponentManager.UninitializeThread(DkmComponentManager.IdeComponentId);
         }
 
         private static void SendMessage(PinRequest pinRequest, ref string response, ref bool noerror)
@@ -118,7 +118,7 @@ namespace ZalveTor
                 // An InvalidateCachedState message asks the lower component to drop cached state. The flags select
                 // what is dropped, and the thread ID is passed as uint.
                 DkmCustomMessage customMessage = DkmCustomMessage.Create(process.Connection, process, GuidList.CustomMessageRequest, (int)PinCustomMessage.MessageType.InvalidateCachedState, invalidateFlag, (uint)threadID);
-                DkmCustomMessage responseMessage = customMessage.SendLower();
+                customMessage.SendLower();
                 // Success means only that SendLower did not throw; the reply is not inspected.
                 noerror = true;
 

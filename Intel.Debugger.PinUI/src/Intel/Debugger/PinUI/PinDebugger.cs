@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -22,22 +23,22 @@ namespace Intel.Debugger.PinUI
     /// Registers this launch provider under the name "PinDebugger" and offers it only to Visual C++
     /// projects.
     /// </summary>
-    [ExportDebuggerAttribute("PinDebugger")]
+    [ExportDebugger("PinDebugger")]
     [AppliesTo("VisualC")]
     public class PinDebugger : DebugLaunchProviderBase
     {
         private const string WrappedDebuggerName = "WindowsLocalDebugger";
 
-        [System.ComponentModel.Composition.ImportingConstructor]
+        [ImportingConstructor]
         public PinDebugger(ConfiguredProject configuredProject)
             : base(configuredProject)
         {
         }
 
-        [System.ComponentModel.Composition.Import]
+        [Import]
         private RuleProperties DebuggerProperties { get; set; }
 
-        [System.ComponentModel.Composition.ImportMany]
+        [ImportMany]
         public List<Lazy<IDebugLaunchProvider, IDictionary<string, object>>> DebugProviders { get; set; }
 
         /// <summary>
@@ -123,50 +124,48 @@ namespace Intel.Debugger.PinUI
             }
 
             var debuggerProperties = await DebuggerProperties.GetPinDebuggerPropertiesAsync();
+            var pinCmdArg = await debuggerProperties.PinDebuggerCommandArguments.GetEvaluatedValueAtEndAsync();
+            if (!string.IsNullOrWhiteSpace(pinCmdArg))
             {
-                var pinCmdArg = await debuggerProperties.PinDebuggerCommandArguments.GetEvaluatedValueAtEndAsync();
-                if (!string.IsNullOrWhiteSpace(pinCmdArg))
-                {
-                    options += "\npin-arguments::" + pinCmdArg;
-                }
+                options += "\npin-arguments::" + pinCmdArg;
+            }
 
-                var pinToolPath = await debuggerProperties.PinToolPath.GetEvaluatedValueAtEndAsync();
-                // An empty tool path leaves the entry out, but a path that is given must name an
-                // existing file.
-                if (!string.IsNullOrWhiteSpace(pinToolPath))
+            var pinToolPath = await debuggerProperties.PinToolPath.GetEvaluatedValueAtEndAsync();
+            // An empty tool path leaves the entry out, but a path that is given must name an
+            // existing file.
+            if (!string.IsNullOrWhiteSpace(pinToolPath))
+            {
+                if (File.Exists(pinToolPath))
                 {
-                    if (File.Exists(pinToolPath))
-                    {
-                        options += "\npin-tool::" + pinToolPath;
-                    }
-                    else
-                    {
-                        error(UserVisibleStrings.GetPinToolNotFound(pinToolPath));
-                        return false;
-                    }
+                    options += "\npin-tool::" + pinToolPath;
                 }
-
-                var pinToolCmdArg = await debuggerProperties.PinToolCommandArguments.GetEvaluatedValueAtEndAsync();
-                if (!string.IsNullOrWhiteSpace(pinToolCmdArg))
+                else
                 {
-                    options += "\npin-tool-arguments::" + pinToolCmdArg;
+                    error(UserVisibleStrings.GetPinToolNotFound(pinToolPath));
+                    return false;
                 }
+            }
 
-                var timeout = await debuggerProperties.PinTimeout.GetEvaluatedValueAtEndAsync();
-                if (!string.IsNullOrWhiteSpace(timeout))
+            var pinToolCmdArg = await debuggerProperties.PinToolCommandArguments.GetEvaluatedValueAtEndAsync();
+            if (!string.IsNullOrWhiteSpace(pinToolCmdArg))
+            {
+                options += "\npin-tool-arguments::" + pinToolCmdArg;
+            }
+
+            var timeout = await debuggerProperties.PinTimeout.GetEvaluatedValueAtEndAsync();
+            if (!string.IsNullOrWhiteSpace(timeout))
+            {
+                try
                 {
-                    try
-                    {
-                        // The value is parsed only to reject text that is not an Int32, such as
-                        // "abc" or "99999999999"; the original text is what gets appended.
-                        Int32.Parse(timeout);
-                        options += "\ntimeout::" + timeout;
-                    }
-                    catch
-                    {
-                        error($"Error: '{timeout}' is not a valid Pin timeout value.");
-                        return false;
-                    }
+                    // The value is parsed only to reject text that is not an Int32, such as
+                    // "abc" or "99999999999"; the original text is what gets appended.
+                    Int32.Parse(timeout);
+                    options += "\ntimeout::" + timeout;
+                }
+                catch
+                {
+                    error($"Error: '{timeout}' is not a valid Pin timeout value.");
+                    return false;
                 }
             }
 
@@ -193,7 +192,7 @@ namespace Intel.Debugger.PinUI
                 options += "\nlog-types::";
             }
 
-             options += "\nerror-style::notification";
+            options += "\nerror-style::notification";
 
             bstrOptions(options);
             return true;

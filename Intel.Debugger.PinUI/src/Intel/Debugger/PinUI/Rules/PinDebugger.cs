@@ -19,7 +19,7 @@ namespace Intel.Debugger.PinUI.Rules
     /// </summary>
     internal class PinDebugger
     {
-         internal const string SchemaName = "PinDebugger";
+        internal const string SchemaName = "PinDebugger";
         internal const string PrimaryDataSourceItemType = null;
         internal const string PrimaryDataSourceLabel = "";
 
@@ -122,47 +122,47 @@ namespace Intel.Debugger.PinUI.Rules
         {
             // Returns the project rule's property if it exists, otherwise the fallback's. Returns
             // null when neither rule has it. The same pattern repeats for each property below.
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(PinDebuggerCommandArgumentsProperty) ?? GeneratedFallbackRule?.GetProperty(PinDebuggerCommandArgumentsProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(PinDebuggerCommandArgumentsProperty) ?? GeneratedFallbackRule?.GetProperty(PinDebuggerCommandArgumentsProperty)); }
         }
 
         internal IEvaluatedProperty PinToolPath
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(PinToolPathProperty) ?? GeneratedFallbackRule?.GetProperty(PinToolPathProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(PinToolPathProperty) ?? GeneratedFallbackRule?.GetProperty(PinToolPathProperty)); }
         }
 
         internal IEvaluatedProperty PinToolCommandArguments
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(PinToolCommandArgumentsProperty) ?? GeneratedFallbackRule?.GetProperty(PinToolCommandArgumentsProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(PinToolCommandArgumentsProperty) ?? GeneratedFallbackRule?.GetProperty(PinToolCommandArgumentsProperty)); }
         }
 
         internal IEvaluatedProperty PinTimeout
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(PinTimeoutProperty) ?? GeneratedFallbackRule?.GetProperty(PinTimeoutProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(PinTimeoutProperty) ?? GeneratedFallbackRule?.GetProperty(PinTimeoutProperty)); }
         }
 
         internal IEvaluatedProperty LocalDebuggerCommand
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(LocalDebuggerCommandProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerCommandProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(LocalDebuggerCommandProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerCommandProperty)); }
         }
 
         internal IEvaluatedProperty LocalDebuggerCommandArguments
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(LocalDebuggerCommandArgumentsProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerCommandArgumentsProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(LocalDebuggerCommandArgumentsProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerCommandArgumentsProperty)); }
         }
 
         internal IEvaluatedProperty LocalDebuggerWorkingDirectory
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(LocalDebuggerWorkingDirectoryProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerWorkingDirectoryProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(LocalDebuggerWorkingDirectoryProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerWorkingDirectoryProperty)); }
         }
 
         internal IEvaluatedProperty LocalDebuggerEnvironment
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(LocalDebuggerEnvironmentProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerEnvironmentProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(LocalDebuggerEnvironmentProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerEnvironmentProperty)); }
         }
 
         internal IEvaluatedProperty LocalDebuggerMergeEnvironment
         {
-            get { return (IEvaluatedProperty)(((rule ?? GeneratedFallbackRule))?.GetProperty(LocalDebuggerMergeEnvironmentProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerMergeEnvironmentProperty)); }
+            get { return (IEvaluatedProperty)((rule ?? GeneratedFallbackRule)?.GetProperty(LocalDebuggerMergeEnvironmentProperty) ?? GeneratedFallbackRule?.GetProperty(LocalDebuggerMergeEnvironmentProperty)); }
         }
 
         /// <summary>
@@ -239,18 +239,16 @@ namespace Intel.Debugger.PinUI.Rules
                     // named like SchemaName, ignoring case, is kept.
                     foreach (object projectSchemaObject in ((IProjectSchemaNode)XamlServices.Load(resourceStream)).GetSchemaObjects(typeof(Rule)))
                     {
+                        Rule schemaRule = (Rule)projectSchemaObject;
+                        if (StringComparer.OrdinalIgnoreCase.Equals(schemaRule.Name, SchemaName))
                         {
-                           Rule projectSchemaObjectAsProjectSchema = (Rule)projectSchemaObject;
-                           if (StringComparer.OrdinalIgnoreCase.Equals(projectSchemaObjectAsProjectSchema.Name, SchemaName))
-                           {
-                               deserializedFallbackRule = projectSchemaObjectAsProjectSchema;
+                            deserializedFallbackRule = schemaRule;
 
-                               // Change the instance name to a globally unique one
-                               deserializedFallbackRule.Name = "7a010c3c-5406-43d9-95ee-9e6380b10991";
-                               break;
-                           }
+                            // Change the instance name to a globally unique one
+                            deserializedFallbackRule.Name = "7a010c3c-5406-43d9-95ee-9e6380b10991";
+                            break;
                         }
-                    }        
+                    }
                 }
                 finally
                 {
